@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Sitecore.Abstractions;
 using Sitecore.Analytics.Model.Entities;
 using Sitecore.Diagnostics;
 using Sitecore.GenericPersonalization.Model.XConnect.Facets.FacetAreasData;
