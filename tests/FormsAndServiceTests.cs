@@ -68,12 +68,7 @@ public class FormsAndServiceTests
         return new ListViewModel { Name = name, Value = values.ToList(), FieldTypeItemId = fieldTypeItemId };
     }
 
-    private static FacetAreasModel Preferences(string area, params (string Key, string Value)[] keys)
-    {
-        return FacetAreasModel.FromDictionary(new() { [area] = keys.ToDictionary(key => key.Key, key => key.Value) });
-    }
-
-    private static ContactIdentifier StoredContactWithoutFacet()
+    internal static ContactIdentifier StoredContactWithoutFacet()
     {
         Tracker.StartTracking();
         var contactManager = (ContactManager)Factory.CreateObject("tracking/contactManager", true);
@@ -109,7 +104,7 @@ public class FormsAndServiceTests
             Text("Blank", " ")));
 
         Assert.False(Tracker.Current.Session.Contact.IsNew);
-        var expected = Preferences("Survey",
+        var expected = ModelTests.Model("Survey",
             ("Name", "Ann Lee"), ("About", "Tea\tCake"), ("Newsletter", "True"), ("Birthday", "19900501T000000"), ("Age", "36"),
             ("Colours", "Red\tBlue Green"), ("Size", "M"), ("Fruit", "Apple\tPear"), ("Pet", "Cat"));
         Assert.Equal(expected, Service.GetContactPreferences(Visitor));
@@ -126,7 +121,7 @@ public class FormsAndServiceTests
         Assert.True(Submit(second, Text("a", "x")));
         Assert.True(Submit(first, Text("a", "3")));
 
-        var expected = Preferences("First", ("a", "3"), ("b", "2"));
+        var expected = ModelTests.Model("First", ("a", "3"), ("b", "2"));
         expected.UpsertValue("Second", "a", "x");
         Assert.Equal(expected, Service.GetContactPreferences(Visitor));
     }
@@ -168,25 +163,25 @@ public class FormsAndServiceTests
         var contact = StoredContactWithoutFacet();
 
         Assert.Null(Service.GetContactPreferences(contact));
-        Service.SetContactPreferences(unknown, Preferences("form", ("a", "1")));
+        Service.SetContactPreferences(unknown, ModelTests.Model("form", ("a", "1")));
         Assert.Null(Service.GetContactPreferences(unknown));
 
-        Service.SetContactPreferences(contact, Preferences("form", ("a", "1"), ("b", "2")));
-        Service.SetContactPreferences(contact, Preferences("other", ("c", "3")));
-        Assert.Equal(Preferences("other", ("c", "3")), Service.GetContactPreferences(contact));
+        Service.SetContactPreferences(contact, ModelTests.Model("form", ("a", "1"), ("b", "2")));
+        Service.SetContactPreferences(contact, ModelTests.Model("other", ("c", "3")));
+        Assert.Equal(ModelTests.Model("other", ("c", "3")), Service.GetContactPreferences(contact));
     }
 
     [Fact]
     public void UpsertKeepsStoredKeysAndLetsIncomingKeysWin()
     {
         var contact = StoredContactWithoutFacet();
-        var stored = Preferences("form", ("a", "1"), ("kept", "2"));
+        var stored = ModelTests.Model("form", ("a", "1"), ("kept", "2"));
         stored.UpsertValue("other", "x", "1");
         Service.SetContactPreferences(contact, stored);
 
-        Service.UpsertContactPreferences(contact, Preferences("form", ("a", "9"), ("new", "3")));
+        Service.UpsertContactPreferences(contact, ModelTests.Model("form", ("a", "9"), ("new", "3")));
 
-        var expected = Preferences("form", ("a", "9"), ("kept", "2"), ("new", "3"));
+        var expected = ModelTests.Model("form", ("a", "9"), ("kept", "2"), ("new", "3"));
         expected.UpsertValue("other", "x", "1");
         Assert.Equal(expected, Service.GetContactPreferences(contact));
     }

@@ -12,7 +12,7 @@ using Xunit;
 
 public class ModelTests
 {
-    private static FacetAreasModel Model(string area, params (string Key, string Value)[] keys)
+    internal static FacetAreasModel Model(string area, params (string Key, string Value)[] keys)
     {
         return FacetAreasModel.FromDictionary(new() { [area] = keys.ToDictionary(key => key.Key, key => key.Value) });
     }

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Testing;
-using Sitecore.Analytics;
-using Sitecore.Analytics.Tracking;
-using Sitecore.Configuration;
 using Sitecore.Framework.Rules;
 using Sitecore.GenericPersonalization.Model.XConnect.Facets.FacetAreasData;
 using Sitecore.GenericPersonalization.Rules.XConnect;
@@ -37,10 +34,7 @@ public class RuleTests
     /// </summary>
     private static Sitecore.XConnect.Contact StoredContact(string answer)
     {
-        Tracker.StartTracking();
-        var contactManager = (ContactManager)Factory.CreateObject("tracking/contactManager", true);
-        contactManager.SaveContactToCollectionDb(Tracker.Current.Session.Contact);
-        var identifier = contactManager.LoadContact(Tracker.Current.Session.Contact.ContactId, true).Identifiers.First();
+        var identifier = FormsAndServiceTests.StoredContactWithoutFacet();
         var reference = new IdentifiedContactReference(identifier.Source, identifier.Identifier);
         var options = new ContactExecutionOptions(new ContactExpandOptions(FacetAreas.DefaultFacetKey));
         var client = SitecoreXConnectClientConfiguration.GetClient("xconnect/clientconfig");
