@@ -155,6 +155,10 @@ namespace Sitecore.ExperienceForms.Mvc.Models.Fields
 
     public class NumberViewModel : InputViewModel<double?>
     {
+        public override string GetStringValue()
+        {
+            return Value?.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
+        }
     }
 
     public class ListViewModel : FieldViewModel

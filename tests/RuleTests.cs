@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Testing;
@@ -84,6 +85,21 @@ public class RuleTests
     public void NumberConditionAppliesItsOperator(string operatorId, string ruleNumber, bool expected)
     {
         Assert.Equal(expected, Evaluate(typeof(NumberCondition), "5", "OperatorId", operatorId, "RuleNumber", ruleNumber));
+    }
+
+    [Fact]
+    public void NumberConditionReadsInvariantDecimalsUnderACommaCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.True(Evaluate(typeof(NumberCondition), "1.5", "OperatorId", GreaterThan, "RuleNumber", "1.25"));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Theory]

@@ -72,7 +72,7 @@ namespace Sitecore.GenericPersonalization.Rules.XConnect
             {
                 // Instantiate class with reflection
                 // During instantiation ILogger will be injected into it
-                predicateInstance = Activator.CreateInstance(predicateType, this._logger);
+                predicateInstance = Activator.CreateInstance(predicateType, logger);
             }
             catch (Exception ex)
             {

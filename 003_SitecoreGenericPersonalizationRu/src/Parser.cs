@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Sitecore.GenericPersonalization.Rules.XConnect
 {
@@ -18,9 +19,7 @@ namespace Sitecore.GenericPersonalization.Rules.XConnect
                     return true;
                 // Decimal parsing assumes that format of float point number is the same as InvariantCulture because of XConnect/RuleEngine restrictions
                 case TypeCode.Decimal:
-                    // Uses the current culture, so a decimal separator other than the culture's
-                    // may fail or be read differently.
-                    var isDecimalParsed = decimal.TryParse(input, out decimal result);
+                    var isDecimalParsed = decimal.TryParse(input, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal result);
                     parsedValue = (dynamic)result;
                     return isDecimalParsed;
                 case TypeCode.DateTime:
