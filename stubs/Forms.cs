@@ -137,7 +137,7 @@ namespace Sitecore.ExperienceForms.Mvc.Models.Fields
 
         public virtual string GetStringValue()
         {
-            return Value?.ToString() ?? string.Empty;
+            return Convert.ToString(Value, CultureInfo.InvariantCulture) ?? string.Empty;
         }
     }
 
@@ -155,10 +155,6 @@ namespace Sitecore.ExperienceForms.Mvc.Models.Fields
 
     public class NumberViewModel : InputViewModel<double?>
     {
-        public override string GetStringValue()
-        {
-            return Value?.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
-        }
     }
 
     public class ListViewModel : FieldViewModel
