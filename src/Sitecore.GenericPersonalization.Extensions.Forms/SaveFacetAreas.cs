@@ -114,12 +114,12 @@ namespace Sitecore.GenericPersonalization.Extensions.Forms
             var unsupportedFieldModels = fieldModels.Where(model => !this.IsSupportedField(model)).ToList();
             // Fields sharing a name are grouped so their values merge into one entry instead of
             // making ToDictionary throw on a duplicate key.
-            var sanitizedFieldModels = fieldModels.Except(unsupportedFieldModels).GroupBy(model => model.Name);
+            var supportedFieldModels = fieldModels.Except(unsupportedFieldModels).GroupBy(model => model.Name);
 
             this.WarnIfContainUnsupportedFields(unsupportedFieldModels);
 
             // Names whose values all came out blank are removed, so the result can be empty.
-            return sanitizedFieldModels.ToDictionary(group => group.Key, this.ExtractFieldValues)
+            return supportedFieldModels.ToDictionary(group => group.Key, this.ExtractFieldValues)
                 .Where(kv => kv.Value.Length > 0)
                 .ToDictionary(kv => kv.Key, kv => string.Join(Constants.FieldSeparator, kv.Value));
         }

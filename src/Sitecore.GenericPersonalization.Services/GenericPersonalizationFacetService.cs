@@ -58,7 +58,7 @@ namespace Sitecore.GenericPersonalization.Services
 
             // Copies the model into new Area and AreaKey objects, so the facet never holds the
             // caller's instances.
-            var methodInputIdentiedAreasList = new FacetAreas
+            var inputFacetAreas = new FacetAreas
             {
                 Areas = preferences.GetAreas().Select(area =>
                 {
@@ -71,18 +71,18 @@ namespace Sitecore.GenericPersonalization.Services
             var contact = GetContactWithGenericPersonalizationFacet(contactIdentifier);
             if (contact == null)
                 return;
-            var currentContactAreaList = contact.GetFacet<FacetAreas>();
+            var currentFacetAreas = contact.GetFacet<FacetAreas>();
 
-            if (currentContactAreaList == null)
+            if (currentFacetAreas == null)
             {
-                _xConnectClient.SetFacet(contact, "FacetAreas", methodInputIdentiedAreasList);
+                _xConnectClient.SetFacet(contact, "FacetAreas", inputFacetAreas);
             }
             else
             {
                 // Reusing the loaded facet and replacing only Areas keeps the facet's other stored
                 // state for the update.
-                currentContactAreaList.Areas = methodInputIdentiedAreasList.Areas;
-                _xConnectClient.SetFacet(contact, "FacetAreas", currentContactAreaList);
+                currentFacetAreas.Areas = inputFacetAreas.Areas;
+                _xConnectClient.SetFacet(contact, "FacetAreas", currentFacetAreas);
             }
 
             // Nothing is persisted until Submit runs, and it sends only the facet set here.

@@ -168,7 +168,7 @@ namespace Sitecore.GenericPersonalization.Model.XConnect.Models
     public override int GetHashCode()
     {
       // XOR makes the hash independent of area order, matching Equals.
-      return _areas.Aggregate(0, (hash, areaKey) => hash ^ areaKey.GetHashCode());
+      return _areas.Aggregate(0, (hash, area) => hash ^ area.GetHashCode());
     }
 
     private Area GetArea(string areaName)

@@ -47,23 +47,23 @@ namespace Sitecore.GenericPersonalization.Rules.XConnect.Shims
           }
         }
 
-        var numArray = GetIsoDateParts(isoDate, treatLegacyDatesAsUtc, out isUtc);
+        var dateParts = GetIsoDateParts(isoDate, treatLegacyDatesAsUtc, out isUtc);
 
-        if (numArray == null)
+        if (dateParts == null)
         {
           return defaultValue;
         }
 
         // GetIsoDateParts always returns six entries, so the date-only branch below is never
         // reached; date-only input gets zero time.
-        if (numArray.Length >= 6)
+        if (dateParts.Length >= 6)
         {
-          return new DateTime(numArray[0], numArray[1], numArray[2], numArray[3], numArray[4], numArray[5], isUtc ? DateTimeKind.Utc : DateTimeKind.Unspecified);
+          return new DateTime(dateParts[0], dateParts[1], dateParts[2], dateParts[3], dateParts[4], dateParts[5], isUtc ? DateTimeKind.Utc : DateTimeKind.Unspecified);
         }
 
-        if (numArray.Length >= 3)
+        if (dateParts.Length >= 3)
         {
-          return new DateTime(numArray[0], numArray[1], numArray[2], 0, 0, 0, isUtc ? DateTimeKind.Utc : DateTimeKind.Unspecified);
+          return new DateTime(dateParts[0], dateParts[1], dateParts[2], 0, 0, 0, isUtc ? DateTimeKind.Utc : DateTimeKind.Unspecified);
         }
       }
       catch (Exception)
