@@ -55,7 +55,7 @@ namespace Sitecore.GenericPersonalization.Extensions.Forms
         public virtual bool IsSupportedField(IViewModel model)
         {
             // A null FieldTypeItemId never matches, so such fields count as unsupported.
-            return Constants.SupportedFormFields.Any(field => field == (string)model.FieldTypeItemId);
+            return Constants.SupportedFormFields.Any(field => field == model.FieldTypeItemId);
         }
 
         internal virtual Sitecore.Analytics.Tracking.Contact LoadContact(Guid contactId)

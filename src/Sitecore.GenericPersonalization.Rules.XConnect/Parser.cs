@@ -49,9 +49,8 @@ namespace Sitecore.GenericPersonalization.Rules.XConnect
         {
             // MaxValue marks failure, so an input that genuinely parses to MaxValue is reported as
             // unparsed.
-            DateTime minValue = DateTime.MaxValue;
-            result = Shims.DateUtil.ParseDateTime(value, minValue);
-            return result != minValue;
+            result = Shims.DateUtil.ParseDateTime(value, DateTime.MaxValue);
+            return result != DateTime.MaxValue;
         }
     }
 }

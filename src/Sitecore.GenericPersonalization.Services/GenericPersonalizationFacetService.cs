@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Sitecore.Analytics.Model.Entities;
-using Sitecore.Diagnostics;
 using Sitecore.GenericPersonalization.Model.XConnect.Facets.FacetAreasData;
 using Sitecore.GenericPersonalization.Model.XConnect.Models;
 using Sitecore.XConnect;
@@ -75,14 +74,14 @@ namespace Sitecore.GenericPersonalization.Services
 
             if (currentFacetAreas == null)
             {
-                _xConnectClient.SetFacet(contact, "FacetAreas", inputFacetAreas);
+                _xConnectClient.SetFacet(contact, FacetAreas.DefaultFacetKey, inputFacetAreas);
             }
             else
             {
                 // Reusing the loaded facet and replacing only Areas keeps the facet's other stored
                 // state for the update.
                 currentFacetAreas.Areas = inputFacetAreas.Areas;
-                _xConnectClient.SetFacet(contact, "FacetAreas", currentFacetAreas);
+                _xConnectClient.SetFacet(contact, FacetAreas.DefaultFacetKey, currentFacetAreas);
             }
 
             // Nothing is persisted until Submit runs, and it sends only the facet set here.
@@ -127,7 +126,7 @@ namespace Sitecore.GenericPersonalization.Services
             var reference = new IdentifiedContactReference(contactIdentifier.Source, contactIdentifier.Identifier);
             // The facet must be named in the expand options, or GetFacet returns nothing even when
             // data is stored.
-            var options = new ContactExecutionOptions(new ContactExpandOptions("FacetAreas"));
+            var options = new ContactExecutionOptions(new ContactExpandOptions(FacetAreas.DefaultFacetKey));
 
             return _xConnectClient.Get(reference, options);
         }

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Extensions.Logging;
-using Sitecore.Framework.Rules;
 using Sitecore.GenericPersonalization.Rules.XConnect.Conditions.Abstract;
 using Sitecore.GenericPersonalization.Rules.XConnect.Conditions.Contracts;
 
