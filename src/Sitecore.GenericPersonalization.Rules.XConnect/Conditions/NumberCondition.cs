@@ -19,7 +19,7 @@ namespace Sitecore.GenericPersonalization.Rules.XConnect.Conditions
 
         protected override bool GetParsedRuleValue(out decimal parsedRuleValue)
         {
-            // Parsed with the current culture, just like the stored value.
+            // Parsed with the invariant culture, just like the stored value.
             return Parser.TryParseFromString(RuleNumber, out parsedRuleValue);
         }
 

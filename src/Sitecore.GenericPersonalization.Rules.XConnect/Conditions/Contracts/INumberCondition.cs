@@ -1,7 +1,7 @@
 namespace Sitecore.GenericPersonalization.Rules.XConnect.Conditions.Contracts
 {
     /// <summary>
-    /// Number text parsed as decimal with the current culture.
+    /// Number text parsed as decimal with the invariant culture.
     /// </summary>
     internal interface INumberCondition
     {
