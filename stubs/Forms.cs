@@ -137,7 +137,7 @@ namespace Sitecore.ExperienceForms.Mvc.Models.Fields
 
         public virtual string GetStringValue()
         {
-            return Convert.ToString(Value, CultureInfo.InvariantCulture) ?? string.Empty;
+            return Convert.ToString(Value, CultureInfo.InvariantCulture);
         }
     }
 
